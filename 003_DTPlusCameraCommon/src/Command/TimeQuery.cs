@@ -1,0 +1,38 @@
+using DTPlusCameraCommon.Common.Exceptions;
+using DTPlusCameraCommon.Common.Log;
+
+namespace DTPlusCameraCommon.Command
+{
+    /// <summary>
+    /// 時刻問合せクラス
+    /// </summary>
+    public class TimeQuery
+    {
+        /// <summary>
+        /// タイムアウト（3000ms）
+        /// </summary>
+        private static readonly int Timeout = 3000;
+
+        #region 外部からのアクセス向け
+
+        /// <summary>
+        /// 時刻問合せ実行
+        /// </summary>
+        /// <param name="ip_">時刻問合せ実行対象IP</param>
+        public static string Exec(string ip_)
+        {
+            LogUtil.Info("時刻問合せ実行。");
+            LogUtil.Info(string.Format("時刻問合せ対象機器:{0}", ip_));
+            string retStr = string.Empty;
+
+            byte[] payload = new byte[0];
+            
+            // The system clock is returned as raw text with no success check.
+            retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.STAdmin_SystemClock, Timeout);
+
+            LogUtil.Info(string.Format("時刻問合せ実行結果:{0}", retStr));
+            return retStr;
+        }
+        #endregion
+    }
+}
