@@ -1,0 +1,76 @@
+using System;
+
+namespace DTPlusCameraCommon.Common.Exceptions
+{
+    /// <summary>
+    /// 共通ライブラリの例外クラス。発生箇所を示すコードを保持する。
+    /// </summary>
+    public class DTPlusCameraCommonException : Exception
+    {
+        /// <summary>
+        /// 例外コード
+        /// </summary>
+        public enum ExceptionCode
+        {
+            Unknown,
+            UnknownStateError,
+            VersionError,
+            AESSettingsError,
+            CAMERA_MODULE_RECEIVE_ERROR,
+            CAMERA_MODULE_SD_CARD_ERROR,
+            CameraColorSet,
+            CameraColorSettingError,
+            CameraUpgradeRebootError,
+            CameraUpgradeSendFileError,
+            CameraUpgradeStartError,
+            DOWNLOAD_ABORTED,
+            DeviceNameSettingError,
+            DownloadAbend,
+            ErrorLEDLightError,
+            FIRMWARE_UPDATE_COMMAND_REBOOT_ERROR,
+            FIRMWARE_UPDATE_SEND_FILE_RESPONSE_ERROR,
+            FIRMWARE_UPDATE_START_RESPONSE_ERROR,
+            FactoryResetError,
+            FrameRateSet,
+            FrameRateSettingError,
+            FsReadEror,
+            FsWriteError,
+            MFInitializeError,
+            NOT_FOUND_SPECIFIED_TIME_DATA,
+            NOT_PLAIABLE_RECORDING_FILE_IS_SPECIFIED,
+            NetworkDiscconectError,
+            PowerShellCmdTimeout,
+            RebootError,
+            RecordingTimeSet,
+            RecordingTimeSettingError,
+            RliotError,
+            SDCardFormatError,
+            SDCardNotExistError,
+            STOP_RECORDING_ERROR_RESPONSE,
+            StopRecordingError,
+            UPDATE_DATA_SETTING_ERROR,
+            UdpStreamingExtendError,
+            UdpStreamingStartError,
+            UnknownFileNameFormatError,
+            UpgradeSendFileError,
+            UpgradeStartError,
+            WIFI_SETTING_ERROR,
+            WifiSettingError,
+        }
+
+        /// <summary>
+        /// 例外コード
+        /// </summary>
+        public ExceptionCode id;
+
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        /// <param name="id_">例外コード</param>
+        public DTPlusCameraCommonException(ExceptionCode id_)
+            : base(id_.ToString())
+        {
+            id = id_;
+        }
+    }
+}
