@@ -35,6 +35,9 @@ namespace CameraStandIn
         /// <summary>Every command number received, in order.</summary>
         public readonly List<short> Received = new List<short>();
 
+        /// <summary>The address of the caller whose command is being answered (per serving thread).</summary>
+        [ThreadStatic] protected static System.Net.IPAddress Caller;
+
         private readonly TcpListener listener;
         private volatile bool running;
 
@@ -96,6 +99,7 @@ namespace CameraStandIn
             {
                 try
                 {
+                    Caller = ((IPEndPoint)client.Client.RemoteEndPoint).Address;
                     byte[] header = ReadExactly(stream, HeaderSize);
                     short command = (short)((header[0] << 8) | header[1]);
                     int length = (header[5] << 8) | header[6];

@@ -90,7 +90,7 @@ namespace DTPlusCameraCommon.Download
                         {
                             bytesRead = stream.Read(buffer, 0, buffer.Length);
                         }
-                        catch (IOException e)
+                        catch (Exception e) when (e is IOException || e is WebException)
                         {
                             // 接続断
                             LogUtil.Error("ダウンロード中に接続が切断されました。", e);
