@@ -52,6 +52,8 @@ namespace CameraStandIn
         partial void RegisterFiles();
         partial void StartServices();
         partial void StopServices();
+        partial void StartSearch();
+        partial void StopSearch();
 
         /// <summary>Starts listening; returns at once.</summary>
         public Camera Start()
@@ -61,6 +63,7 @@ namespace CameraStandIn
             listener.Start();
             new Thread(AcceptLoop) { IsBackground = true }.Start();
             StartServices();
+            StartSearch();
             return this;
         }
 
@@ -69,6 +72,7 @@ namespace CameraStandIn
             running = false;
             listener.Stop();
             StopServices();
+            StopSearch();
         }
 
         private void AcceptLoop()

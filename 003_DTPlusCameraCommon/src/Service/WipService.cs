@@ -64,15 +64,17 @@ namespace DTPlusCameraCommon.Service
         /// <summary>
         /// ネットワーク上のカメラを検索し、応答ごとに接続通知を発行する。
         /// </summary>
-        public void StartScanProcess()
+        /// <returns>応答したモジュール</returns>
+        public List<WipModule> StartScanProcess()
         {
             LogUtil.Info("M-SEARCH実行。");
-            var targets = SearchAddresses ?? FetchBroadcastAddresses();
-            foreach (var module in Search(targets, null))
+            var modules = Search(SearchAddresses ?? FetchBroadcastAddresses(), null);
+            foreach (var module in modules)
             {
                 EventControl.NotifyEventConnectModules(this, new DetectEventArgs(module));
             }
             LogUtil.Info("M-SEARCH完了。");
+            return modules;
         }
 
         /// <summary>
