@@ -32,6 +32,9 @@ namespace CameraStandIn
         /// <summary>Command numbers whose next requests a test wants refused.</summary>
         public readonly HashSet<short> Refused = new HashSet<short>();
 
+        /// <summary>Command number to failure reply, for the classes that check for another text than "FAILED".</summary>
+        public readonly Dictionary<short, string> FailureReplies = new Dictionary<short, string>();
+
         /// <summary>Every command number received, in order.</summary>
         public readonly List<short> Received = new List<short>();
 
@@ -125,12 +128,12 @@ namespace CameraStandIn
                 Received.Add(command);
                 if (Refused.Contains(command))
                 {
-                    return "FAILED";
+                    return Failure(command);
                 }
             }
             if (!Handlers.TryGetValue(command, out handler))
             {
-                return "FAILED";
+                return Failure(command);
             }
             try
             {
@@ -138,8 +141,14 @@ namespace CameraStandIn
             }
             catch (Exception)
             {
-                return "FAILED";
+                return Failure(command);
             }
+        }
+
+        private string Failure(short command)
+        {
+            string reply;
+            return FailureReplies.TryGetValue(command, out reply) ? reply : "FAILED";
         }
 
         protected static byte[] ReadExactly(Stream stream, int count)

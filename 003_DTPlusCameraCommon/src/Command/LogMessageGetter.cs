@@ -35,7 +35,7 @@ namespace DTPlusCameraCommon.Command
             retStr = retStr.Replace(@"{ ""data"": """, ""); // 先頭の使用しない文字列を削除。
             
             // 末尾がJSONフォーマットになっている場合があるので、最終行を削る。
-            retStr = retStr.Replace(retStr.Split('\n')[(retStr.Split('\n').Length - 1)], "");
+            retStr = retStr.Substring(0, retStr.LastIndexOf('\n') + 1);
 
             LogUtil.Debug(string.Format("ログ取得処理実行結果:{0}", retStr));
 
