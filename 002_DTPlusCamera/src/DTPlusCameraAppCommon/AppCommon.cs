@@ -13,7 +13,12 @@ namespace DTPlusCameraAppCommon
         /// <summary>
         /// レッドドット版
         /// </summary>
-        MultiChannel
+        MultiChannel,
+
+        /// <summary>
+        /// Hub版
+        /// </summary>
+        Hub
     }
 
     /// <summary>

@@ -766,7 +766,7 @@ namespace DTPlusCamera.View
 
                             // A dropped connection is reported as a status, not an exception, so
                             // it leaves dlExceptionObj null and the method returns normally.
-                            if (result == Downloader.Status.WRONG_CONNECTION_STATE)
+                            if (result == Downloader.Status.Timeout)
                             {
 
                                 resultMessage = "ダウンロード中に接続が切断されました。";

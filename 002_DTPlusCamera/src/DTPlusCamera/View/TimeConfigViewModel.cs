@@ -155,7 +155,7 @@ namespace DTPlusCamera.View
 
             IOException ioException = null;
             SocketException se = null;
-            TimeSynchronizerConstants.SyncResult ret = TimeSynchronizerConstants.SyncResult.ERROR;
+            TimeSynchronizerConstants.SyncResult ret = TimeSynchronizerConstants.SyncResult.Error;
             // 処理画面を表示する。
             var manager = new WindowManager();
             ProgressWindowViewModel vm = new ProgressWindowViewModel("時刻同期中"
@@ -210,9 +210,9 @@ namespace DTPlusCamera.View
                 MsgUtil.ShowMessage("時刻同期処理中にエラーが発生しました。\nDBOX+Cameraとのネットワーク接続状況を確認してください。");
                 return;
             }
-            // Any result other than OK, including the initial ERROR left when no sync returned a
+            // Any result other than Success, including the initial Error left when no sync returned a
             // value, is reported as a failure.
-            if (ret == TimeSynchronizerConstants.SyncResult.OK)
+            if (ret == TimeSynchronizerConstants.SyncResult.Success)
             {
                 MsgUtil.ShowMessage("時刻同期処理を実行しました。");
             }

@@ -168,7 +168,7 @@ namespace DTPlusCamera.View
             {
                 return;
             }
-            if (WipModuleManager.SelectedModule.Status == WipModule.WipStatusDef.SD_MOUNT_ERROR)
+            if (WipModuleManager.SelectedModule.Status == WipModule.WipStatusDef.SDMountError)
             {
                 LogUtil.Error("SDマウントエラーのため、処理を中断します。");
                 MsgUtil.ShowMessage("選択されたDBOX+CameraのステータスがSDマウントエラーのため、処理を中断します。");
@@ -241,7 +241,7 @@ namespace DTPlusCamera.View
                                     , value => progress.ReportProgress(caption, value)
                                     , () => progress.IsCanceling);
                             // ダウンロードの間に指定のDB+Cネットワーク接続が切断されていないかをチェック
-                            if (ret == Downloader.Status.MODULE_DISCONNECTED)
+                            if (ret == Downloader.Status.Timeout)
                             {
                                 resultMessage = "ダウンロード中に接続が切断されました。";
                                 // 失敗画面へ遷移
@@ -328,7 +328,7 @@ namespace DTPlusCamera.View
             LogUtil.Info("ファイル情報取得 開始");
 
             // SDマウントエラー
-            if (WipModuleManager.SelectedModule.Status == WipModule.WipStatusDef.SD_MOUNT_ERROR)
+            if (WipModuleManager.SelectedModule.Status == WipModule.WipStatusDef.SDMountError)
             {
                 LogUtil.Error("SDマウントエラーのため、処理を中断します。");
                 MsgUtil.ShowMessage("選択されたDBOX+CameraのステータスがSDマウントエラーのため、処理を中断します。");
