@@ -16,11 +16,6 @@ namespace CameraStandIn
         /// <summary>MAC address, made from the last byte of the camera's address so two cameras differ.</summary>
         public string Mac => "00:11:22:33:44:" + System.Net.IPAddress.Parse(IPAddress).GetAddressBytes()[3].ToString("X2");
 
-        /// <summary>Name, firmware and camera versions sent in the search answer.</summary>
-        public string Name { get; set; } = "DBOX_CAM";
-        public string Version { get; set; } = "1.0.0";
-        public string CameraVersion { get; set; } = "1.0.0";
-
         /// <summary>Signal strength, status code (1-9) and network status code (0 Ethernet, 1 Wi-Fi) a test may set.</summary>
         public int Rssi { get; set; } = -40;
         public int Status { get; set; } = 8;
@@ -56,8 +51,8 @@ namespace CameraStandIn
                         ["ip"] = IPAddress,
                         ["mac"] = Mac,
                         ["rssi"] = Rssi,
-                        ["name"] = Name,
-                        ["version"] = Version,
+                        ["name"] = DeviceName,
+                        ["version"] = FirmwareVersion,
                         ["cameraVersion"] = CameraVersion,
                         ["status"] = Status.ToString(),
                         ["networkStatus"] = NetworkStatus.ToString(),

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CameraStandIn;
+using DTPlusCameraCommon.Command;
 using DTPlusCameraCommon.Common.Config;
 using DTPlusCameraCommon.Data;
 using DTPlusCameraCommon.Service;
@@ -45,7 +46,7 @@ namespace DTPlusCameraCommon.Tests
         [Fact]
         public void SearchFindsBothCamerasWithTheirFields()
         {
-            second.Name = "SECOND_CAM";
+            DeviceNameSetupExecuter.Exec("127.0.0.2", "SECOND_CAM");
             second.Status = 2;
             second.NetworkStatus = 0;
             second.Rssi = -55;
