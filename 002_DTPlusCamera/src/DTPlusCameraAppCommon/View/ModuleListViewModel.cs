@@ -168,6 +168,8 @@ namespace DTPlusCameraAppCommon.View
             if (AppConfigDefines.IsHubMode)
             {
                 IsDisplayHubMode = true;
+                // 画面との結び付け後に設定されるため、表示に反映されるよう変更を通知する。
+                this.NotifyOfPropertyChange("IsDisplayHubMode");
             }
         }
 

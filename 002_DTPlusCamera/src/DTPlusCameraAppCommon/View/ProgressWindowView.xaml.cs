@@ -18,8 +18,6 @@ namespace DTPlusCameraAppCommon.View
         /// </summary>
         public ProgressWindowView()
         {
-            // Builds the window from its markup. The markup holds only an empty Grid, so any
-            // progress content must be added to it or set from code.
             InitializeComponent();
         }
         
