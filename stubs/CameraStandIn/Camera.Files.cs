@@ -176,22 +176,7 @@ namespace CameraStandIn
             httpListener = new TcpListener(System.Net.IPAddress.Parse(IPAddress), DownloadPort);
             httpListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             httpListener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient client;
-                    try
-                    {
-                        client = httpListener.AcceptTcpClient();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-                    new Thread(() => ServeFile(client)) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
+            new Thread(() => AcceptLoop(httpListener, ServeFile)) { IsBackground = true }.Start();
         }
 
         partial void StopServices()

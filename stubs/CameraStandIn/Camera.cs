@@ -67,7 +67,7 @@ namespace CameraStandIn
             running = true;
             listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true }.Start();
+            new Thread(() => AcceptLoop(listener, Serve)) { IsBackground = true }.Start();
             StartServices();
             StartSearch();
             return this;
@@ -81,20 +81,21 @@ namespace CameraStandIn
             StopSearch();
         }
 
-        private void AcceptLoop()
+        /// <summary>Serves each connection on a thread of its own until the listener stops.</summary>
+        private void AcceptLoop(TcpListener listener_, Action<TcpClient> serve_)
         {
             while (running)
             {
                 TcpClient client;
                 try
                 {
-                    client = listener.AcceptTcpClient();
+                    client = listener_.AcceptTcpClient();
                 }
                 catch (Exception)
                 {
                     return;
                 }
-                new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                new Thread(() => serve_(client)) { IsBackground = true }.Start();
             }
         }
 

@@ -42,7 +42,7 @@ namespace DTPlusCameraCommon.Tests
             camera.Refused.Add(command_);
         }
 
-        private static void AssertCode(Code code_, Action action_)
+        internal static void AssertCode(Code code_, Action action_)
         {
             Assert.Equal(code_, Assert.Throws<DTPlusCameraCommonException>(action_).id);
         }

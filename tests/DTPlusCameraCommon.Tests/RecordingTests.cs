@@ -51,11 +51,6 @@ namespace DTPlusCameraCommon.Tests
             }).ToArray();
         }
 
-        private static void ThrowsCode(Code code_, Action action_)
-        {
-            Assert.Equal(code_, Assert.Throws<DTPlusCameraCommonException>(action_).id);
-        }
-
         [Fact]
         public void FileListPagesAndTreatsTheFileBeingRecorded()
         {
@@ -109,7 +104,7 @@ namespace DTPlusCameraCommon.Tests
             camera.DropAfter = 2000;
             Assert.Equal(Downloader.Status.Timeout, new Downloader().StartDownload(dir, names[1], Ip, "8080", 4500, p => { }, () => false));
 
-            ThrowsCode(Code.DownloadAbend, () => new Downloader().StartDownload(dir, "../" + names[0], Ip, "8080", 3000, p => { }, () => false));
+            CameraCommandTests.AssertCode(Code.DownloadAbend, () => new Downloader().StartDownload(dir, "../" + names[0], Ip, "8080", 3000, p => { }, () => false));
             Assert.False(File.Exists(Path.Combine(root, names[0])));
         }
 
@@ -167,10 +162,10 @@ namespace DTPlusCameraCommon.Tests
             Assert.Equal(File.ReadAllBytes(firmware), camera.Firmware);
 
             camera.Refused.Add(0x3F);
-            ThrowsCode(Code.UpgradeStartError, () => OnWorker(() => UpgradeExecuter.Exec(Ip, firmware, p => { })));
+            CameraCommandTests.AssertCode(Code.UpgradeStartError, () => OnWorker(() => UpgradeExecuter.Exec(Ip, firmware, p => { })));
             camera.Refused.Clear();
             camera.Refused.Add(0x42);
-            ThrowsCode(Code.UpgradeSendFileError, () => OnWorker(() => UpgradeExecuter.Exec(Ip, firmware, p => { })));
+            CameraCommandTests.AssertCode(Code.UpgradeSendFileError, () => OnWorker(() => UpgradeExecuter.Exec(Ip, firmware, p => { })));
         }
 
         [Fact]
@@ -183,13 +178,13 @@ namespace DTPlusCameraCommon.Tests
             Assert.Equal(new[] { 15, 20, 25, 30 }, progress);
 
             camera.Refused.Add(0x0B);
-            ThrowsCode(Code.CameraUpgradeStartError, () => OnWorker(() => CameraUpgradeExecuter.Exec(Ip, firmware, p => { }, 0, 1)));
+            CameraCommandTests.AssertCode(Code.CameraUpgradeStartError, () => OnWorker(() => CameraUpgradeExecuter.Exec(Ip, firmware, p => { }, 0, 1)));
             camera.Refused.Clear();
             camera.Refused.Add(0x0D);
-            ThrowsCode(Code.CameraUpgradeSendFileError, () => OnWorker(() => CameraUpgradeExecuter.Exec(Ip, firmware, p => { }, 0, 1)));
+            CameraCommandTests.AssertCode(Code.CameraUpgradeSendFileError, () => OnWorker(() => CameraUpgradeExecuter.Exec(Ip, firmware, p => { }, 0, 1)));
             camera.Refused.Clear();
             camera.Refused.Add(0x0E);
-            ThrowsCode(Code.CameraUpgradeRebootError, () => OnWorker(() => CameraUpgradeExecuter.Exec(Ip, firmware, p => { }, 0, 1)));
+            CameraCommandTests.AssertCode(Code.CameraUpgradeRebootError, () => OnWorker(() => CameraUpgradeExecuter.Exec(Ip, firmware, p => { }, 0, 1)));
         }
     }
 }
