@@ -1,5 +1,6 @@
 // Stand-in for the network camera (see Camera.cs): answers the module search of WipService on
-// UDP 8889 of its own address with its module data as JSON.
+// UDP 8889 of its own address, and the broadcast search on UDP 8889 of any address, with its module
+// data as JSON sent from its own address.
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -22,26 +23,40 @@ namespace CameraStandIn
         public int NetworkStatus { get; set; } = 1;
 
         private UdpClient searchSocket;
+        private UdpClient broadcastSocket;
 
         partial void StartSearch()
         {
-            searchSocket = new UdpClient(new IPEndPoint(System.Net.IPAddress.Parse(IPAddress), SearchPort));
-            new Thread(SearchLoop) { IsBackground = true }.Start();
+            searchSocket = Bind(System.Net.IPAddress.Parse(IPAddress));
+            broadcastSocket = Bind(System.Net.IPAddress.Any);
+            new Thread(() => SearchLoop(searchSocket)) { IsBackground = true }.Start();
+            new Thread(() => SearchLoop(broadcastSocket)) { IsBackground = true }.Start();
         }
 
         partial void StopSearch()
         {
             searchSocket.Close();
+            broadcastSocket.Close();
         }
 
-        private void SearchLoop()
+        /// <summary>Binds UDP 8889 shared with the other stand-ins; a unicast still goes to the socket of its own address.</summary>
+        private static UdpClient Bind(System.Net.IPAddress address)
+        {
+            var socket = new UdpClient();
+            socket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            socket.Client.Bind(new IPEndPoint(address, SearchPort));
+            return socket;
+        }
+
+        /// <summary>Answers each search received on the given socket through the own-address socket.</summary>
+        private void SearchLoop(UdpClient receiver)
         {
             while (running)
             {
                 var remote = new IPEndPoint(System.Net.IPAddress.Any, 0);
                 try
                 {
-                    string request = Encoding.UTF8.GetString(searchSocket.Receive(ref remote));
+                    string request = Encoding.UTF8.GetString(receiver.Receive(ref remote));
                     if (request != "M-SEARCH")
                     {
                         continue;

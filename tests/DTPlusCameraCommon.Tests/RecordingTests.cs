@@ -112,7 +112,6 @@ namespace DTPlusCameraCommon.Tests
         private static void SearchLoopback()
         {
             WipModuleManager.Init();
-            WipService.SearchAddresses = new List<string> { Ip };
             new WipService().ScanUni(Ip);
             Assert.Equal(Ip, WipService.OnUseNetWorkInterface.IPAddress);
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CameraStandIn;
@@ -15,14 +14,17 @@ namespace DTPlusCameraCommon.Tests
     {
         private readonly Camera first = new Camera("127.0.0.1", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).Start();
         private readonly Camera second = new Camera("127.0.0.2", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).Start();
-        private readonly WipService service = new WipService();
+        private readonly WipService service;
 
+        /// <summary>
+        /// ModuleListViewModel.OnInitialize と同じくサービスを生成する（生成時に本機のブロードキャストアドレスへ初回検索する）。
+        /// </summary>
         public WipServiceTests()
         {
             AppConfig.Values = AppConfigValues.CreateDefaultObj(AppConfigDefines.AppName);
             WipModuleManager.Init();
-            WipService.SearchAddresses = new List<string> { "127.0.0.1", "127.0.0.2" };
             WipService.ReceiveTimeout = 1000;
+            service = new WipService();
         }
 
         /// <summary>
@@ -31,7 +33,8 @@ namespace DTPlusCameraCommon.Tests
         /// </summary>
         private void Research()
         {
-            service.StartScanProcess().ForEach(WipModuleManager.UpdateList);
+            service.StartScanProcess();
+            service.FoundModules.ForEach(WipModuleManager.UpdateList);
         }
 
         public void Dispose()
@@ -39,8 +42,13 @@ namespace DTPlusCameraCommon.Tests
             service.StopService();
             first.Dispose();
             second.Dispose();
-            WipService.SearchAddresses = null;
             AppConfig.Values = null;
+        }
+
+        [Fact]
+        public void NewServiceHasFoundBothCameras()
+        {
+            Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, service.FoundModules.Select(m => m.IPAddress).OrderBy(ip => ip));
         }
 
         [Fact]

@@ -23,27 +23,27 @@ namespace DTPlusCameraCommon.Service
         /// <summary>
         /// カメラが検索要求を待ち受けるポート番号
         /// </summary>
-        public static readonly int SearchPort = 8889;
+        private static readonly int SearchPort = 8889;
 
         /// <summary>
         /// 検索要求の文字列
         /// </summary>
-        public static readonly string SearchMessage = "M-SEARCH";
-
-        /// <summary>
-        /// 検索要求の送信先。null の場合は本機の各ネットワークインタフェースのブロードキャストアドレスに送る。
-        /// </summary>
-        public static List<string> SearchAddresses { get; set; }
+        private static readonly string SearchMessage = "M-SEARCH";
 
         /// <summary>
         /// 応答の待ち時間（ms）
         /// </summary>
-        public static int ReceiveTimeout { get; set; } = 3000;
+        internal static int ReceiveTimeout { get; set; } = 3000;
 
         /// <summary>
         /// 応答を受信したネットワークインタフェース
         /// </summary>
         public static NetWorkInterface OnUseNetWorkInterface { get; private set; }
+
+        /// <summary>
+        /// 直近の検索で応答したモジュール
+        /// </summary>
+        internal List<WipModule> FoundModules { get; private set; } = new List<WipModule>();
 
         private volatile bool isStopped;
         private readonly List<UdpClient> activeClients = new List<UdpClient>();
@@ -55,8 +55,15 @@ namespace DTPlusCameraCommon.Service
         /// </summary>
         public class NetWorkInterface
         {
-            public string Name { get; set; }
             public string IPAddress { get; set; }
+        }
+
+        /// <summary>
+        /// サービスを生成し、初回の検索を行う。
+        /// </summary>
+        public WipService()
+        {
+            StartScanProcess();
         }
 
         #region 外部からのアクセス向け
@@ -64,17 +71,15 @@ namespace DTPlusCameraCommon.Service
         /// <summary>
         /// ネットワーク上のカメラを検索し、応答ごとに接続通知を発行する。
         /// </summary>
-        /// <returns>応答したモジュール</returns>
-        public List<WipModule> StartScanProcess()
+        public void StartScanProcess()
         {
             LogUtil.Info("M-SEARCH実行。");
-            var modules = Search(SearchAddresses ?? FetchBroadcastAddresses(), null);
-            foreach (var module in modules)
+            FoundModules = Search(FetchBroadcastAddresses(), null);
+            foreach (var module in FoundModules)
             {
                 EventControl.NotifyEventConnectModules(this, new DetectEventArgs(module));
             }
             LogUtil.Info("M-SEARCH完了。");
-            return modules;
         }
 
         /// <summary>
@@ -208,17 +213,14 @@ namespace DTPlusCameraCommon.Service
         }
 
         /// <summary>
-        /// 応答元へ送信する際に使われる本機のアドレスとそのインタフェースを記録する。
+        /// 応答元へ送信する際に使われる本機のアドレスを記録する。
         /// </summary>
         private static void UpdateNetWorkInterface(IPAddress remote_)
         {
             using (var probe = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
             {
                 probe.Connect(remote_, SearchPort);
-                string local = ((IPEndPoint)probe.LocalEndPoint).Address.ToString();
-                var nic = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(n =>
-                    n.GetIPProperties().UnicastAddresses.Any(a => a.Address.ToString() == local));
-                OnUseNetWorkInterface = new NetWorkInterface { Name = nic == null ? string.Empty : nic.Name, IPAddress = local };
+                OnUseNetWorkInterface = new NetWorkInterface { IPAddress = ((IPEndPoint)probe.LocalEndPoint).Address.ToString() };
             }
         }
 
