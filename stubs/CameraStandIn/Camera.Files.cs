@@ -107,9 +107,11 @@ namespace CameraStandIn
                     // fewer bytes than announced
                 }
                 bool ok = data != null;
+                string failure;
                 lock (Received)
                 {
                     ok = ok && !Refused.Contains(resultCmd_);
+                    FailureReplies.TryGetValue(resultCmd_, out failure);
                 }
                 if (ok)
                 {
@@ -117,7 +119,12 @@ namespace CameraStandIn
                 }
                 if (resultCmd_ == 0x42)
                 {
-                    socket.Send(Packet(resultCmd_, ok ? "OK" : "NG"));
+                    // a refused result closes the connection, unless a test gave the camera a failure reply
+                    string result = ok ? "OK" : data == null ? "NG" : failure;
+                    if (result != null)
+                    {
+                        socket.Send(Packet(resultCmd_, result));
+                    }
                 }
                 else if (ok)
                 {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using DTPlusCameraCommon.Common.Config;
+using DTPlusCameraCommon.Crypto;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -49,6 +50,8 @@ namespace DTPlusCameraCommon.Tests
             Assert.Equal("DTPLUS_CAMERA", AppConfig.Values.PrevSettingsSSID);
             Assert.Equal("2", AppConfig.Values.LogLevel);
             Assert.Equal(CurrentVersion, AppConfig.Values.Version);
+            // the Wi-Fi settings screen decrypts the stored password when it opens
+            Assert.Equal("", CryptoUtil.DecFromBase64(AppConfig.Values.PrevSettingsPassword));
         }
 
         [Fact]

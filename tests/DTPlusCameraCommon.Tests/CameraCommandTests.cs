@@ -128,7 +128,7 @@ namespace DTPlusCameraCommon.Tests
             ChangeFixedIPExecuter.Exec(Ip, "127.0.0.50");
             Assert.Equal("127.0.0.50", FixedIPQuery.Exec(Ip));
 
-            Assert.Throws<InvalidOperationException>(() => ChangeFixedIPExecuter.Exec(Ip, "127.0.0"));
+            AssertCode(Code.RliotError, () => ChangeFixedIPExecuter.Exec(Ip, "127.0.0"));
             Assert.Equal("127.0.0.50", FixedIPQuery.Exec(Ip));
             Refuse(306);
             Assert.Throws<InvalidOperationException>(() => FixedIPQuery.Exec(Ip));

@@ -163,7 +163,10 @@ namespace DTPlusCameraCommon.Tests
             camera.Refused.Add(0x3F);
             CameraCommandTests.AssertCode(Code.UpgradeStartError, () => OnWorker(() => UpgradeExecuter.Exec(Ip, firmware, p => { })));
             camera.Refused.Clear();
+            // the camera closes the connection, or reports a failure
             camera.Refused.Add(0x42);
+            CameraCommandTests.AssertCode(Code.UpgradeSendFileError, () => OnWorker(() => UpgradeExecuter.Exec(Ip, firmware, p => { })));
+            camera.FailureReplies[0x42] = "NG";
             CameraCommandTests.AssertCode(Code.UpgradeSendFileError, () => OnWorker(() => UpgradeExecuter.Exec(Ip, firmware, p => { })));
         }
 

@@ -41,9 +41,7 @@ namespace DTPlusCameraCommon.Command
             else
             {
                 LogUtil.Error("固定IPの設定処理エラー。");
-                // Fails with InvalidOperationException, unlike the other commands, which use
-                // DTPlusCameraCommonException.
-                throw new System.InvalidOperationException("固定IPの設定処理エラー。");
+                throw new DTPlusCameraCommonException(DTPlusCameraCommonException.ExceptionCode.RliotError);
             }
         }
     }

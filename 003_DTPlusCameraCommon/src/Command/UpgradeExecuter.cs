@@ -54,7 +54,7 @@ namespace DTPlusCameraCommon.Command
                 while (isLoop)
                 {
                     var recvLength = sendFileSocket.Receive(buf);
-                    if (recvLength < 0)
+                    if (recvLength <= 0)
                     {
                         throw new DTPlusCameraCommonException(DTPlusCameraCommonException.ExceptionCode.UpgradeSendFileError);
                     }

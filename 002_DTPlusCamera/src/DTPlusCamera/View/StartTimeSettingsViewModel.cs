@@ -535,11 +535,11 @@ namespace DTPlusCamera.View
             // 入力された開始時刻の日時オブジェクトを宣言
             DateTime startTime = new System.DateTime(int.Parse(yyyy_), int.Parse(MM_), int.Parse(dd_), int.Parse(hour_), int.Parse(min_), int.Parse(sec_));
 
-            // A file is taken to cover the time from its own start up to the next file's start;
-            // when the time equals a boundary, the earlier file is chosen.
+            // A file is taken to cover the time from its own start up to, but not including, the
+            // next file's start; a time equal to a file's start belongs to that file.
             for (int i = 0; i < ftiList_.Count - 1; i++)
             {
-                bool isInclude = ftiList_[i].CreateTime <= startTime && startTime <= ftiList_[i + 1].CreateTime;
+                bool isInclude = ftiList_[i].CreateTime <= startTime && startTime < ftiList_[i + 1].CreateTime;
                 if (isInclude)
                 {
                     includeStartTimeFileTime = ftiList_[i];

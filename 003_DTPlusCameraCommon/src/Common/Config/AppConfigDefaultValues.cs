@@ -1,4 +1,5 @@
 using System;
+using DTPlusCameraCommon.Crypto;
 namespace DTPlusCameraCommon.Common.Config
 {
     /// <summary>
@@ -20,7 +21,10 @@ namespace DTPlusCameraCommon.Common.Config
         public static readonly string DLRawDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
         public const string PrevSettingsSSID = "DTPLUS_CAMERA";
-        public const string PrevSettingsPassword = "ENCRYPTED_PASSWORD_PLACEHOLDER";
+        /// <summary>
+        /// An empty password, stored encrypted as the Wi-Fi settings screen reads it.
+        /// </summary>
+        public static readonly string PrevSettingsPassword = CryptoUtil.EncToBase64(string.Empty);
         public const string PrevSettingsModuleName = "DBOX_CAM";
         /// <summary>
         /// A negative threshold, compared against signal strength.
