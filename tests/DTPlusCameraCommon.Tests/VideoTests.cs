@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using DTPlusCameraCommon.Common.Config;
 using DTPlusCameraCommon.Common.Exceptions;
 using DTPlusCameraCommon.VideoStream;
@@ -43,10 +44,23 @@ namespace DTPlusCameraCommon.Tests
             return new VideoProcessingPipeline { RawToMp4Enabled = mp4, DrawDateTimeEnabled = date, ConvertBitrateEnabled = bitrate };
         }
 
+        /// <summary>The first frame's top-left corner, where the date is drawn, as gray bytes.</summary>
+        private static byte[] DateCorner(string video)
+        {
+            var p = Process.Start(new ProcessStartInfo("ffmpeg",
+                "-v error -i \"" + video + "\" -frames:v 1 -vf crop=100:16:8:8 -f rawvideo -pix_fmt gray -")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            var bytes = new MemoryStream();
+            p.StandardOutput.BaseStream.CopyTo(bytes);
+            p.WaitForExit();
+            return bytes.ToArray();
+        }
+
         [Fact]
         public void ConvertsRawToMp4OfTheSameLength()
         {
             string raw = MakeRaw("REC_261213_184400.raw");
+            AppConfig.Values.PictureBitrate = "10000"; // the copied stream runs at about 33 kbit/s
 
             var copied = Path.Combine(dir, "out", "copy.mp4");
             var reports = new List<int>();
@@ -59,7 +73,10 @@ namespace DTPlusCameraCommon.Tests
 
             var drawn = Path.Combine(dir, "drawn.mp4");
             Pipeline(true, true, true).Execute(raw, drawn, v => { }, () => false);
-            Assert.Equal(TimeSpan.FromSeconds(2), FFProbe.Analyse(drawn).Duration);
+            var drawnAnalysis = FFProbe.Analyse(drawn);
+            Assert.Equal(TimeSpan.FromSeconds(2), drawnAnalysis.Duration);
+            Assert.True(drawnAnalysis.PrimaryVideoStream.BitRate < analysis.PrimaryVideoStream.BitRate / 2);
+            Assert.True(DateCorner(copied).Zip(DateCorner(drawn), (a, b) => Math.Abs(a - b)).Average() > 20);
 
             var stream = Path.Combine(dir, "stream.mp4");
             Pipeline(false, true, false).Execute(raw, stream, v => { }, () => false);
@@ -82,7 +99,7 @@ namespace DTPlusCameraCommon.Tests
             string broken = Path.Combine(dir, "REC_261213_190000.raw");
             File.WriteAllText(broken, "not a video");
             ex = Assert.Throws<DTPlusCameraCommonException>(() => Pipeline(true, false, false).Execute(broken, output, v => { }, () => false));
-            Assert.NotEqual(DTPlusCameraCommonException.ExceptionCode.UnknownFileNameFormatError, ex.id);
+            Assert.Equal(DTPlusCameraCommonException.ExceptionCode.Unknown, ex.id);
             Assert.False(File.Exists(output));
         }
 
