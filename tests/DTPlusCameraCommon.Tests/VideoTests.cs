@@ -60,7 +60,7 @@ namespace DTPlusCameraCommon.Tests
         public void ConvertsRawToMp4OfTheSameLength()
         {
             string raw = MakeRaw("REC_261213_184400.raw");
-            AppConfig.Values.PictureBitrate = "10000"; // the copied stream runs at about 33 kbit/s
+            AppConfig.Values.PictureBitrate = "10000"; // well below the copied stream (about 33 kbit/s)
 
             var copied = Path.Combine(dir, "out", "copy.mp4");
             var reports = new List<int>();
@@ -75,7 +75,7 @@ namespace DTPlusCameraCommon.Tests
             Pipeline(true, true, true).Execute(raw, drawn, v => { }, () => false);
             var drawnAnalysis = FFProbe.Analyse(drawn);
             Assert.Equal(TimeSpan.FromSeconds(2), drawnAnalysis.Duration);
-            Assert.True(drawnAnalysis.PrimaryVideoStream.BitRate < analysis.PrimaryVideoStream.BitRate / 2);
+            Assert.InRange(drawnAnalysis.PrimaryVideoStream.BitRate, 1L, 2 * 10000L);
             Assert.True(DateCorner(copied).Zip(DateCorner(drawn), (a, b) => Math.Abs(a - b)).Average() > 20);
 
             var stream = Path.Combine(dir, "stream.mp4");
