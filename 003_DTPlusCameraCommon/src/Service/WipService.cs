@@ -43,7 +43,7 @@ namespace DTPlusCameraCommon.Service
         /// <summary>
         /// 直近の検索で応答したモジュール
         /// </summary>
-        internal List<WipModule> FoundModules { get; private set; } = new List<WipModule>();
+        internal List<WipModule> FoundModules { get; private set; }
 
         private volatile bool isStopped;
         private readonly List<UdpClient> activeClients = new List<UdpClient>();
