@@ -3,14 +3,17 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Windows.Threading;
 using CameraStandIn;
 using DTPlusCameraCommon.Command;
 using DTPlusCameraCommon.Common.Config;
 using DTPlusCameraCommon.Common.Exceptions;
 using DTPlusCameraCommon.Data;
 using DTPlusCameraCommon.Download;
+using DTPlusCameraCommon.Event;
 using DTPlusCameraCommon.Service;
 using Xunit;
 using Code = DTPlusCameraCommon.Common.Exceptions.DTPlusCameraCommonException.ExceptionCode;
@@ -97,10 +100,11 @@ namespace DTPlusCameraCommon.Tests
         }
 
         [Fact]
-        public void DownloadDroppedOrOutsideTheFolderFails()
+        public void DownloadCancelledDroppedOrOutsideTheFolderFails()
         {
             string[] names = Record(2);
             string dir = Path.Combine(root, "dl");
+            Assert.Equal(Downloader.Status.Cancel, new Downloader().StartDownload(dir, names[0], Ip, "8080", 3000, p => { }, () => true));
             camera.DropAfter = 2000;
             Assert.Equal(Downloader.Status.Timeout, new Downloader().StartDownload(dir, names[1], Ip, "8080", 4500, p => { }, () => false));
 
@@ -187,6 +191,40 @@ namespace DTPlusCameraCommon.Tests
             camera.Refused.Clear();
             camera.Refused.Add(0x0E);
             CameraCommandTests.AssertCode(Code.CameraUpgradeRebootError, () => OnWorker(() => CameraUpgradeExecuter.Exec(Ip, firmware, p => { }, 0, 1)));
+        }
+
+        /// <summary>A camera that takes the start of an upgrade, and the camera firmware's rewrite, but never connects back.</summary>
+        private class SilentCamera : Camera
+        {
+            public SilentCamera(string ip_, string dir_) : base(ip_, dir_)
+            {
+                Handlers[0x3F] = Handlers[0x0E] = p => "OK";
+            }
+        }
+
+        [Fact]
+        public void UpgradeTimesOutWhenTheCameraNeverConnectsBack()
+        {
+            const string silentIp = "127.0.0.4";
+            SearchLoopback();
+            string firmware = Firmware(20000);
+            UpgradeExecuter.timeOutMillisec = CameraUpgradeExecuter.timeOutMillisec = 1500;
+            try
+            {
+                using (new SilentCamera(silentIp, Path.Combine(root, "silent")).Start())
+                {
+                    Assert.Equal(SocketError.TimedOut, Assert.Throws<SocketException>(() => OnWorker(() => UpgradeExecuter.Exec(silentIp, firmware, p => { }))).SocketErrorCode);
+                    Assert.Equal(SocketError.TimedOut, Assert.Throws<SocketException>(() => OnWorker(() => CameraUpgradeExecuter.Exec(silentIp, firmware, p => { }, 0, 1))).SocketErrorCode);
+                }
+            }
+            finally
+            {
+                UpgradeExecuter.timeOutMillisec = CameraUpgradeExecuter.timeOutMillisec = 120000;
+            }
+
+            // progress raised while no screen has subscribed is dropped
+            UpgradeEventControl.UIThreadDispatcher = Dispatcher.CurrentDispatcher;
+            UpgradeEventControl.NotifyEventFirmwareUpgradeProgress(this, new UpgradeEventArgs(UpgradeEventArgs.UpgradeEventStatus.UpgradeProgress, 10, null));
         }
     }
 }

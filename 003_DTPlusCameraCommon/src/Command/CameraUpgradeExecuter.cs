@@ -15,7 +15,7 @@ namespace DTPlusCameraCommon.Command
     public static class CameraUpgradeExecuter
     {
         private static readonly int recvPort = 9999;
-        private static readonly int timeOutMillisec = 120000;
+        internal static int timeOutMillisec = 120000;
 
         /// <summary>
         /// Blocks until the camera reports completion, or until an accept, send or receive times
@@ -52,7 +52,12 @@ namespace DTPlusCameraCommon.Command
                 prg = prg + unitPrg_;
                 progress_(prg);
 
-                // The first connection accepted is used, whatever its source address.
+                // The first connection accepted is used, whatever its source address. The
+                // timeouts above do not bound Accept, so the wait is bounded here.
+                if (!listenerSoc.Poll(timeOutMillisec * 1000, SelectMode.SelectRead))
+                {
+                    throw new SocketException((int)SocketError.TimedOut);
+                }
                 sender = listenerSoc.Accept();
                 LogUtil.Info(string.Format(@"Bind Client:{0}",(sender.RemoteEndPoint as IPEndPoint).Address.ToString()));
                 sender.SendTimeout = timeOutMillisec;
@@ -108,6 +113,10 @@ namespace DTPlusCameraCommon.Command
                             sender.Dispose();
 
                             // 再度待つ
+                            if (!listenerSoc.Poll(timeOutMillisec * 1000, SelectMode.SelectRead))
+                            {
+                                throw new SocketException((int)SocketError.TimedOut);
+                            }
                             sender = listenerSoc.Accept();
                             LogUtil.Info(string.Format(@"Bind Client:{0}", (sender.RemoteEndPoint as IPEndPoint).Address.ToString()));
                             sender.SendTimeout = timeOutMillisec;

@@ -11,7 +11,7 @@ namespace DTPlusCameraCommon.Command
     public static class UpgradeExecuter
     {
         private static readonly int recvPort = 9999;
-        private static readonly int timeOutMillisec = 120000; //120s
+        internal static int timeOutMillisec = 120000; //120s
 
         public static void Exec(string ip_, string firmware_, Action<int> progress_)
         {
@@ -42,8 +42,12 @@ namespace DTPlusCameraCommon.Command
                 // case no connection is ever awaited.
                 UpgradeStarter.Exec(ip_, firmware_);
 
-                // This blocks until the camera connects. The receive timeout does not bound
-                // Accept, so it can wait indefinitely.
+                // The receive timeout does not bound Accept, so the wait for the camera's
+                // connection is bounded here by the same 120 s.
+                if (!listenSocket.Poll(timeOutMillisec * 1000, SelectMode.SelectRead))
+                {
+                    throw new SocketException((int)SocketError.TimedOut);
+                }
                 sendFileSocket = listenSocket.Accept();
                 LogUtil.Info($"Bind Client:{((IPEndPoint)sendFileSocket.RemoteEndPoint).Address.ToString()}");
 

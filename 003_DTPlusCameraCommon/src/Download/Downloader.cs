@@ -81,6 +81,7 @@ namespace DTPlusCameraCommon.Download
                         if (checkCancel())
                         {
                             LogUtil.Info("ダウンロード処理を中断します。");
+                            this.downloadStatus = Status.Cancel;
                             break;
                         }
 

@@ -25,7 +25,12 @@ namespace DTPlusCameraCommon.Event
         /// <param name="e"></param>
         internal static void NotifyEventFirmwareUpgradeProgress(object sender, UpgradeEventArgs e)
         {
-            UIThreadDispatcher.Invoke(OnSubThreadUpgradeEvent, sender, e);
+            // 購読先が無い場合は通知しない
+            var handler = OnSubThreadUpgradeEvent;
+            if (handler != null)
+            {
+                UIThreadDispatcher.Invoke(handler, sender, e);
+            }
         }
     }
 }
