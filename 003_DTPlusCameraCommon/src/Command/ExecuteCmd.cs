@@ -144,8 +144,8 @@ namespace DTPlusCameraCommon.Command
 
                         // 受信したデータを文字列に変換
                         string resMsg = enc.GetString(ms.GetBuffer(), 0, (int)ms.Length);
-                        // WIPのヘッダをカットする。
-                        resMsg = resMsg.Substring(WipCmdPacket.WillpCmdHeaderSize);
+                        // WIPのヘッダをカットする。ヘッダに満たない応答は空の応答とする。
+                        resMsg = resMsg.Length < WipCmdPacket.WillpCmdHeaderSize ? string.Empty : resMsg.Substring(WipCmdPacket.WillpCmdHeaderSize);
 
                         // The logged text has the WIP header removed but still ends with its
                         // trailing newline.

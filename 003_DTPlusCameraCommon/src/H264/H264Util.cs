@@ -71,15 +71,15 @@ namespace DTPlusCameraCommon.H264
         {
             int retVal = startIndex;
 
-            for (int i = startIndex; i < data.Length; ++i)
+            for (int i = startIndex; i + 2 < data.Length; ++i)
             {
-                if ((data[i] == 0x00 && data[i + 1] == 0x00 && data[i + 2] == 0x00 && data[i + 3] == 0x01) || (data[i] == 0x00 && data[i + 1] == 0x00 && data[i + 2] == 0x01))
+                if ((i + 3 < data.Length && data[i] == 0x00 && data[i + 1] == 0x00 && data[i + 2] == 0x00 && data[i + 3] == 0x01) || (data[i] == 0x00 && data[i + 1] == 0x00 && data[i + 2] == 0x01))
                 {
                     break;
                 }
                 ++retVal;
             }
-            if (retVal == data.Length -1)
+            if (data.Length <= retVal + 2)
             {
                 throw new System.IO.InvalidDataException();
             }
@@ -379,7 +379,7 @@ namespace DTPlusCameraCommon.H264
             W = (pic_width_in_mbs_minus1 + 1) * 16 - frame_crop_right_offset * 2 - frame_crop_left_offset * 2;
 
             //高さ
-            H = (2 - frame_mbs_only_flag) * (pic_height_in_map_units_minus1 + 1) * 16 - frame_crop_bottom_offset * 2 - frame_crop_top_offset * 2;
+            H = (2 - frame_mbs_only_flag) * (pic_height_in_map_units_minus1 + 1) * 16 - (frame_crop_bottom_offset + frame_crop_top_offset) * 2 * (2 - frame_mbs_only_flag);
 
             LogUtil.Debug(string.Format("W : {0} --- H : {1}", W, H));
 
@@ -395,7 +395,7 @@ namespace DTPlusCameraCommon.H264
         {
             List<byte> spsDataAry = new List<byte>();
 
-            for (int i = 0; i < data_.Length; ++i)
+            for (int i = 0; i + 4 < data_.Length; ++i)
             {
                 if(data_[i] == 0x00 &&
                     data_[i + 1] == 0x00 &&
@@ -406,7 +406,8 @@ namespace DTPlusCameraCommon.H264
                     int pos = i + 5;
                     while(true)
                     {
-                        if(data_[pos] == 0x00 &&
+                        if(pos + 3 < data_.Length &&
+                            data_[pos] == 0x00 &&
                             data_[pos + 1] == 0x00 &&
                             data_[pos + 2] == 0x00 &&
                             data_[pos + 3] == 0x01)
@@ -414,7 +415,7 @@ namespace DTPlusCameraCommon.H264
                             break;
                         }
 
-                        if(data_.Length - 5 <= pos)
+                        if(data_.Length <= pos)
                         {
                             break;
                         }

@@ -50,6 +50,9 @@ namespace DTPlusCameraCommon.H264
 
         private static bool UsedMF = false;
 
+        /// <summary>UsedMF の確認と設定を排他するためのロック</summary>
+        private static readonly object mfLock = new object();
+
         [DllImport("H264ToYUVTranscoder.Dll", EntryPoint = "Init", CallingConvention = CallingConvention.Cdecl)]
         private static extern void InitMF(
             [MarshalAs(UnmanagedType.I4)] uint width,
@@ -61,25 +64,28 @@ namespace DTPlusCameraCommon.H264
         {
 
             int retryCount = 0;
-            while(true)
+            lock (mfLock)
             {
-                LogUtil.Info("MediaFoundation 初期化のリトライ:" + retryCount);
-                if (UsedMF)
+                while(true)
                 {
-                    ++retryCount;
-
-                    if (5 <= retryCount)
+                    LogUtil.Info("MediaFoundation 初期化のリトライ:" + retryCount);
+                    if (UsedMF)
                     {
-                        throw new DTPlusCameraCommonException(DTPlusCameraCommonException.ExceptionCode.MFInitializeError);
+                        ++retryCount;
+
+                        if (5 <= retryCount)
+                        {
+                            throw new DTPlusCameraCommonException(DTPlusCameraCommonException.ExceptionCode.MFInitializeError);
+                        }
+
+                        System.Threading.Thread.Sleep(1000);
+                        continue;
                     }
-
-                    System.Threading.Thread.Sleep(1000);
-                    continue;
+                    break;
                 }
-                break;
-            }
 
-            UsedMF = true;
+                UsedMF = true;
+            }
             InitMF(width, height, fps, ref resultCode);
             System.Threading.Thread.Sleep(100); //ここでやってる処理毎に入る処理時間が異なるため（遅くすると変換失敗数が減る）
         }

@@ -24,7 +24,8 @@ namespace DTPlusCameraCommon.Common.Config
 
         /// <summary>
         /// Loads the settings once per process; later calls do nothing while Values is set. Any
-        /// failure while reading leads to the file being deleted and rebuilt from defaults.
+        /// failure while reading leads to the file being deleted and rebuilt from defaults; a
+        /// second running process, which writes nothing, uses the defaults and keeps the file.
         /// </summary>
         public static void Init(string settingsFilePath)
         {
@@ -66,7 +67,7 @@ namespace DTPlusCameraCommon.Common.Config
                         // downgraded field by field.
                         if (e.id == DTPlusCameraCommonException.ExceptionCode.VersionError)
                         {
-                            File.Delete(settingsFilePath);
+                            if (AppConfigDefines.IsFirstStartProcess) File.Delete(settingsFilePath);
                             AppConfig.Values = AppConfigValues.CreateDefaultObj(AppConfigDefines.AppName);
                             Save(settingsFilePath);
                         }
@@ -87,8 +88,8 @@ namespace DTPlusCameraCommon.Common.Config
                 }
                 catch (Exception)
                 {
-                    // xml不正で再生成時
-                    File.Delete(settingsFilePath);
+                    // xml不正で再生成時（書き込めない2つ目のプロセスは削除しない）
+                    if (AppConfigDefines.IsFirstStartProcess) File.Delete(settingsFilePath);
                     AppConfig.Values = AppConfigValues.CreateDefaultObj(AppConfigDefines.AppName);
                     Save(settingsFilePath);
                 }

@@ -13,7 +13,7 @@ namespace DTPlusCameraCommon.Common.Disk
             // DriveInfo throws when the name is not a valid drive letter or root, so an empty or
             // malformed name fails here rather than returning zero.
             DriveInfo driveInfo = new DriveInfo(driveName_);
-            result = driveInfo.TotalFreeSpace;
+            result = driveInfo.AvailableFreeSpace;
             LogUtil.Info(string.Format("ドライブ：{0} の空き容量 --- {1}B", driveName_, result));
             return result;
         }

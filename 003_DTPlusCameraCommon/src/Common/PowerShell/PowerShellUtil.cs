@@ -67,6 +67,11 @@ namespace DTPlusCameraCommon.Common.PowerShell
                     timeout = true;
                     p.Kill();
                 }
+                else
+                {
+                    // 時間内に終了した場合は、非同期の出力の読込みが終わるまで待つ
+                    p.WaitForExit();
+                }
                 // Reading is cancelled before the buffers are read so no further event appends
                 // while they are being copied.
                 p.CancelOutputRead();

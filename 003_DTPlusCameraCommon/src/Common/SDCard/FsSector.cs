@@ -97,7 +97,7 @@ namespace DTPlusCameraCommon.Common.SDCard
         ~FsSector()
         {
             // プロパティストリーム破棄
-            Fs.Dispose();
+            Fs?.Dispose();
         }
         #endregion
 
@@ -135,7 +135,7 @@ namespace DTPlusCameraCommon.Common.SDCard
             uint dummyReceiver = 0;
 
             // 外部DASDからの書込みを可能にする
-            if (!FsUtil.DeviceIoControl(Handle, FSCTL_ALLOW_EXTENDED_DASD_IO, null, 0, null, 0, null, 0))
+            if (!FsUtil.DeviceIoControl(Handle, FSCTL_ALLOW_EXTENDED_DASD_IO, null, 0, null, 0, &dummyReceiver, 0))
             {
                 LogUtil.Error("Device Control Error. : " + "FSCTL_ALLOW_EXTENDED_DASD_IO");
                 throw new DTPlusCameraCommonException(DTPlusCameraCommonException.ExceptionCode.FsWriteError);
@@ -157,6 +157,8 @@ namespace DTPlusCameraCommon.Common.SDCard
             catch (Exception e)
             {
                 LogUtil.Error("セクター書込み処理中にエラーが発生しました。", e);
+                // ロックしたままにしないよう、解除してから例外を投げる
+                FsUtil.DeviceIoControl(Handle, FSCTL_UNLOCK_VOLUME, null, 0, null, 0, &dummyReceiver, 0);
                 throw new DTPlusCameraCommonException(DTPlusCameraCommonException.ExceptionCode.FsWriteError);
             }
             // ロック解除
