@@ -157,6 +157,11 @@ namespace DTPlusCamera.View
 		private volatile bool isSettingThread = true;
 
 		/// <summary>
+		/// 設定ボタンと設定スレッドの装置への書込みを排他するためのロック
+		/// </summary>
+		private readonly object settingLock = new object();
+
+		/// <summary>
 		/// 色調整Viewモデル
 		/// </summary>
 		public CameraColorSettingsViewModel(string ip_)
@@ -167,10 +172,10 @@ namespace DTPlusCamera.View
 			// through the setters, which would otherwise queue a needless write.
 			isEnableSetting = false;
 
-			//初期値を0(DBOX標準値)で初期化する。
-			initBrightnessVal = "0";
-			initSaturationVal = "0";
-			initContrastVal = "0";
+			//初期値は装置から取得できるまで未設定(null)とする。
+			initBrightnessVal = null;
+			initSaturationVal = null;
+			initContrastVal = null;
 
 			//設定されている値を取得し、表示を行う
 			DisplayCameraColorValue(ip_);
@@ -209,8 +214,11 @@ namespace DTPlusCamera.View
 		/// </summary>
 		public void Cancel()
 		{
-			//値変更して、キャンセルされた場合は、装置に設定されていた値に戻す
-			SetCameraColorValue(initBrightnessVal, initSaturationVal, initContrastVal);
+			//値変更して、キャンセルされた場合は、装置に設定されていた値に戻す（取得できなかった場合は何も書き込まない）
+			if (initBrightnessVal != null && initSaturationVal != null && initContrastVal != null)
+			{
+				SetCameraColorValue(initBrightnessVal, initSaturationVal, initContrastVal);
+			}
 
 			TryClose();
 		}
@@ -255,7 +263,7 @@ namespace DTPlusCamera.View
 			wvm.IsMarquee = true;
 			wm.ShowDialog(wvm);
 
-			// On a failed read the init values stay "0", so a later cancel writes 0 to all three.
+			// On a failed read the init values stay null, so a later cancel writes nothing.
 			if(res == null || res.Equals("FAIL"))
 			{
 				MsgUtil.ShowErrorMessage("色調整値情報取得中にエラーが発生しました。");
@@ -353,7 +361,10 @@ namespace DTPlusCamera.View
 			try
 			{
 				//コマンド実行（色調整値設定）
-				CameraColorSetupExecuter.Exec(WipModuleManager.SelectedModule.IPAddress, brightness_, saturation_, contrast_);
+				lock(settingLock)
+				{
+					CameraColorSetupExecuter.Exec(WipModuleManager.SelectedModule.IPAddress, brightness_, saturation_, contrast_);
+				}
 				LogUtil.Debug("色調整値設定完了。");
 			}
 			catch(DTPlusCameraCommonException e)

@@ -77,9 +77,10 @@ namespace DTPlusCamera.View
             }
             set
             {
-                // 入力チェック
+                // 入力チェック（不正な値は未入力として扱う）
                 if (!IsValidIpNumber(value))
                 {
+                    _iPOctet1 = null;
                     return;
                 }
 
@@ -100,9 +101,10 @@ namespace DTPlusCamera.View
             }
             set
             {
-                // 入力チェック
+                // 入力チェック（不正な値は未入力として扱う）
                 if (!IsValidIpNumber(value))
                 {
+                    _iPOctet2 = null;
                     return;
                 }
 
@@ -123,9 +125,10 @@ namespace DTPlusCamera.View
             }
             set
             {
-                // 入力チェック
+                // 入力チェック（不正な値は未入力として扱う）
                 if (!IsValidIpNumber(value))
                 {
+                    _iPOctet3 = null;
                     return;
                 }
 
@@ -146,9 +149,10 @@ namespace DTPlusCamera.View
             }
             set
             {
-                // 入力チェック
+                // 入力チェック（不正な値は未入力として扱う）
                 if (!IsValidIpNumber(value))
                 {
+                    _iPOctet4 = null;
                     return;
                 }
 

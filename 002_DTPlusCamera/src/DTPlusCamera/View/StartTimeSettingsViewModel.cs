@@ -457,9 +457,9 @@ namespace DTPlusCamera.View
                 return;
             }
 
-            // Subdirectories are searched too, but only bare file names are kept, so a match in a
-            // subfolder is later looked up directly under fileListDirPath.
-            var fileRawNameList = System.IO.Directory.GetFiles(fileListDirPath, "*", SearchOption.AllDirectories).Select(Path.GetFileName).ToList();
+            // Subdirectories are searched too, and each file keeps its full path, so a match in a
+            // subfolder is looked up in that subfolder; the time is read from the bare name.
+            var fileRawNameList = System.IO.Directory.GetFiles(fileListDirPath, "*", SearchOption.AllDirectories).ToList();
 
             if (fileRawNameList.Count == 0)
             {
@@ -475,7 +475,7 @@ namespace DTPlusCamera.View
                 {
                     // Files whose names cannot be parsed into a time are logged and skipped
                     // instead of stopping the search.
-                    ftiList.Add(new FileTimeInfo(SpecifiedTimePlayTargetInfo.CreateDateTimeFromRawName(fileRawNameList[i]), fileRawNameList[i], false));
+                    ftiList.Add(new FileTimeInfo(SpecifiedTimePlayTargetInfo.CreateDateTimeFromRawName(Path.GetFileName(fileRawNameList[i])), fileRawNameList[i], false));
                 }
                 catch (Exception ex)
                 {
@@ -504,9 +504,9 @@ namespace DTPlusCamera.View
                 // The name-based match only means the file starts at or before the requested time;
                 // the file itself is checked to confirm it covers that time, otherwise no result
                 // is set.
-                if (VideoStreamer.IsContainTime(Path.Combine(fileListDirPath, includeStartTimeFileTime.FileName), dlStartTime))
+                if (VideoStreamer.IsContainTime(includeStartTimeFileTime.FileName, dlStartTime))
                 {
-                    this._startPlayFileInfo = new SpecifiedTimePlayTargetInfo(dlStartTime, new DLFileInfo(includeStartTimeFileTime.FileName, fileListDirPath));
+                    this._startPlayFileInfo = new SpecifiedTimePlayTargetInfo(dlStartTime, new DLFileInfo(Path.GetFileName(includeStartTimeFileTime.FileName), Path.GetDirectoryName(includeStartTimeFileTime.FileName)));
                 }
             }
         }

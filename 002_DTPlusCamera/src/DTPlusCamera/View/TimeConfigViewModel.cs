@@ -98,6 +98,11 @@ namespace DTPlusCamera.View
             LogUtil.Info(FormName, "コンストラクタ", "画面表示。");
             LogUtil.Info(string.Format("対象IP：{0}", ip_));
             
+            // These placeholders are set before the loops start, so they never overwrite the
+            // first poll's result or error text.
+            DeviceTime = "時刻取得中";
+            RTCDeviceTime = "時刻取得中";
+
             // Must be true before the loops start; each loop checks it once per second and stops
             // once the window closes.
             isQueryTime = true;
@@ -109,10 +114,6 @@ namespace DTPlusCamera.View
             {
                 DispalyRTCTimeLoop(ip_);
             }
-            // These placeholders are set after the loops start, so a fast first poll can be
-            // overwritten by them until the next poll a second later.
-            DeviceTime = "時刻取得中";
-            RTCDeviceTime = "時刻取得中";
 
             // targetModuleIP must be set before FetchNtpURL, which reads it.
             targetModuleIP = ip_;

@@ -75,7 +75,7 @@ namespace DTPlusCamera.View
             }
         }
 
-        private List<int> _PageNumberList = null;
+        private List<int> _PageNumberList = new List<int>();
 
         public List<int> PageNumberList
         {

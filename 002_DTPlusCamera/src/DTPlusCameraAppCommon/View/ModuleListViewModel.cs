@@ -48,6 +48,9 @@ namespace DTPlusCameraAppCommon.View
 
         private bool MsearchProc = false;
 
+        /// <summary>MsearchProc の確認と設定を排他するためのロック</summary>
+        private readonly object MsearchLock = new object();
+
         /// <summary>
         /// The property rows start with the same six labels the SelectedModule setter uses, so the
         /// grid has its full shape before any device is found.
@@ -300,15 +303,18 @@ namespace DTPlusCameraAppCommon.View
                 Task.Run(() =>
                 {
                     // The flag is checked again inside the task because the scan itself runs on
-                    // the thread pool.
-                    if (MsearchProc == true)
+                    // the thread pool; the check and the set are one step under the lock.
+                    lock (MsearchLock)
                     {
-                        LogUtil.Info("M-serch実行中のため処理を中断。");
-                        return;
+                        if (MsearchProc == true)
+                        {
+                            LogUtil.Info("M-serch実行中のため処理を中断。");
+                            return;
+                        }
+                        MsearchProc = true;
                     }
                     try
                     {
-                        MsearchProc = true;
                         wService.StartScanProcess();
                     }
                     finally
@@ -358,7 +364,7 @@ namespace DTPlusCameraAppCommon.View
             {
                 this.IsProcessing = true;
                 var wmanager = new WindowManager();
-                this._wirelessDLViewObj = new WirelessDownloadViewModel(this.SelectedModule.WillpModule, this);
+                this._wirelessDLViewObj = new WirelessDownloadViewModel(WipModuleManager.SelectedModule, this);
                 wmanager.ShowDialog(_wirelessDLViewObj);
             }
             catch (Exception e)

@@ -150,9 +150,9 @@ namespace DTPlusCameraAppCommon.View
                         });
                     }
 
-                    // Page count is Count / 100 + 1, so 0 files give one empty page, 250 files
-                    // give pages 1 to 3, and exactly 200 files give a third page that is empty.
-                    PageNumberList = Enumerable.Range(1, AllFileList.Count / FileCountParPage + 1).ToList();
+                    // Page count is (Count - 1) / 100 + 1, so 0 files give one empty page, 250
+                    // files give pages 1 to 3, and exactly 200 files give pages 1 and 2.
+                    PageNumberList = Enumerable.Range(1, (AllFileList.Count - 1) / FileCountParPage + 1).ToList();
                     // Setting the page also fills FileList through UpdateFileList.
                     SelectedPageNumber = 1;
                 }
@@ -185,21 +185,22 @@ namespace DTPlusCameraAppCommon.View
                 return;
             }
             // 保存先の指定
-            var dlgSavePath = new FolderBrowserDialog();
-
-            dlgSavePath.Description = "保存先のフォルダを指定してください。";
-            dlgSavePath.RootFolder = Environment.SpecialFolder.Desktop;
-            dlgSavePath.SelectedPath = DTPlusCameraCommon.Common.Config.AppConfigDefines.SelectDir;
-            dlgSavePath.ShowNewFolderButton = true;
-            if (dlgSavePath.ShowDialog() == DialogResult.OK)
+            using (var dlgSavePath = new FolderBrowserDialog())
             {
-                SavePath = dlgSavePath.SelectedPath;
-                DTPlusCameraCommon.Common.Config.AppConfigDefines.SelectDir = SavePath;
-                DTPlusCameraCommon.Common.Log.LogUtil.Info(dlgSavePath.SelectedPath);
-            }
-            else
-            {
-                return;
+                dlgSavePath.Description = "保存先のフォルダを指定してください。";
+                dlgSavePath.RootFolder = Environment.SpecialFolder.Desktop;
+                dlgSavePath.SelectedPath = DTPlusCameraCommon.Common.Config.AppConfigDefines.SelectDir;
+                dlgSavePath.ShowNewFolderButton = true;
+                if (dlgSavePath.ShowDialog() == DialogResult.OK)
+                {
+                    SavePath = dlgSavePath.SelectedPath;
+                    DTPlusCameraCommon.Common.Config.AppConfigDefines.SelectDir = SavePath;
+                    DTPlusCameraCommon.Common.Log.LogUtil.Info(dlgSavePath.SelectedPath);
+                }
+                else
+                {
+                    return;
+                }
             }
 
             if (string.IsNullOrEmpty(SavePath))
