@@ -54,11 +54,7 @@ namespace DTPlusCameraCommon.Command
 
                 // The first connection accepted is used, whatever its source address. The
                 // timeouts above do not bound Accept, so the wait is bounded here.
-                if (!listenerSoc.Poll(timeOutMillisec * 1000, SelectMode.SelectRead))
-                {
-                    throw new SocketException((int)SocketError.TimedOut);
-                }
-                sender = listenerSoc.Accept();
+                sender = UpgradeExecuter.AcceptWithin(listenerSoc, timeOutMillisec);
                 LogUtil.Info(string.Format(@"Bind Client:{0}",(sender.RemoteEndPoint as IPEndPoint).Address.ToString()));
                 sender.SendTimeout = timeOutMillisec;
                 sender.ReceiveTimeout = timeOutMillisec;
@@ -113,11 +109,7 @@ namespace DTPlusCameraCommon.Command
                             sender.Dispose();
 
                             // 再度待つ
-                            if (!listenerSoc.Poll(timeOutMillisec * 1000, SelectMode.SelectRead))
-                            {
-                                throw new SocketException((int)SocketError.TimedOut);
-                            }
-                            sender = listenerSoc.Accept();
+                            sender = UpgradeExecuter.AcceptWithin(listenerSoc, timeOutMillisec);
                             LogUtil.Info(string.Format(@"Bind Client:{0}", (sender.RemoteEndPoint as IPEndPoint).Address.ToString()));
                             sender.SendTimeout = timeOutMillisec;
                             sender.ReceiveTimeout = timeOutMillisec;

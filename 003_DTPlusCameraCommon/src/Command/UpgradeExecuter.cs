@@ -42,13 +42,8 @@ namespace DTPlusCameraCommon.Command
                 // case no connection is ever awaited.
                 UpgradeStarter.Exec(ip_, firmware_);
 
-                // The receive timeout does not bound Accept, so the wait for the camera's
-                // connection is bounded here by the same 120 s.
-                if (!listenSocket.Poll(timeOutMillisec * 1000, SelectMode.SelectRead))
-                {
-                    throw new SocketException((int)SocketError.TimedOut);
-                }
-                sendFileSocket = listenSocket.Accept();
+                // The wait for the camera's connection is bounded by the same 120 s.
+                sendFileSocket = AcceptWithin(listenSocket, timeOutMillisec);
                 LogUtil.Info($"Bind Client:{((IPEndPoint)sendFileSocket.RemoteEndPoint).Address.ToString()}");
 
                 sendFileSocket.SendTimeout = timeOutMillisec;
@@ -112,6 +107,19 @@ namespace DTPlusCameraCommon.Command
                 sendFileSocket?.Dispose();
                 listenSocket?.Dispose();
             }
+        }
+
+        /// <summary>
+        /// 接続を受け付ける。受信タイムアウトは Accept に効かないため、待ち時間はここで区切り、
+        /// 超えた場合は SocketException(TimedOut) とする。
+        /// </summary>
+        internal static Socket AcceptWithin(Socket listenSocket_, int timeOutMillisec_)
+        {
+            if (!listenSocket_.Poll(timeOutMillisec_ * 1000, SelectMode.SelectRead))
+            {
+                throw new SocketException((int)SocketError.TimedOut);
+            }
+            return listenSocket_.Accept();
         }
     }
 }
