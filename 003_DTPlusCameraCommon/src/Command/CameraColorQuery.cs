@@ -24,7 +24,7 @@ namespace DTPlusCameraCommon.Command
             //交信結果用
             string result = string.Empty;
             byte[] data = new byte[0];
-            result = ExecuteCmd.Exec(ip_, data, (short)40, Timeout);
+            result = ExecuteCmd.Exec(ip_, data, 40, Timeout);
             LogUtil.Info(string.Format(@"色調整設定値問合せ実行結果:{0}", result));
 
             return result;

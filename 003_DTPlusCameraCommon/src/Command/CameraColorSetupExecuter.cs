@@ -32,7 +32,7 @@ namespace DTPlusCameraCommon.Command
             LogUtil.Debug("色調整設定値 = " + settingsColorValue);
 
             byte[] data = Encoding.UTF8.GetBytes(settingsColorValue);
-            result = ExecuteCmd.Exec(ip_, data, (short)41, Timeout);
+            result = ExecuteCmd.Exec(ip_, data, 41, Timeout);
             LogUtil.Debug(string.Format(@"色調整値変更処理実行結果:{0}", result));
 
             if (result.Contains("OK"))

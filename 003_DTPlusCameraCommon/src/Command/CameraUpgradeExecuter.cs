@@ -84,7 +84,7 @@ namespace DTPlusCameraCommon.Command
 
                     switch (recvCmd)
                     {
-                        case (short)Common.Constants.WipCommandConstans.SendCameraFirmwareCommand:
+                        case Common.Constants.WipCommandConstans.SendCameraFirmwareCommand:
                             LogUtil.Info("カメラファイル送信開始。");
                             // The file is sent raw, with no framing, once per request; a repeated
                             // request sends it again.
@@ -95,7 +95,7 @@ namespace DTPlusCameraCommon.Command
                             progress_(prg);
                             LogUtil.Info("カメラファイル送信完了。");
                             break;
-                        case (short)Common.Constants.WipCommandConstans.CameraFirmwareUpgradeDataSendCompCommand:
+                        case Common.Constants.WipCommandConstans.CameraFirmwareUpgradeDataSendCompCommand:
                             LogUtil.Info("カメラファイル送信完了コマンド受信。");
 
                             // ファイル送信完了コマンドを受け取ると、カメラプロセスを再起動するためWIP側を切断しカメラプロセス再起動を待つ
@@ -118,7 +118,7 @@ namespace DTPlusCameraCommon.Command
                             prg = prg + unitPrg_;
                             progress_(prg);
                             break;
-                        case (short)Common.Constants.WipCommandConstans.CompCameraFirmwareUpgradeCommand:
+                        case Common.Constants.WipCommandConstans.CompCameraFirmwareUpgradeCommand:
                             // カメラ側の 書き換えが完了したことを受信。この時点でカメラは再起動されているので送受信を終了。
                             LogUtil.Info("カメラファイル書換完了コマンド受信。");
                             sender.Shutdown(SocketShutdown.Both);

@@ -24,7 +24,7 @@ namespace DTPlusCameraCommon.Command
             string result = string.Empty;
             byte[] data = new byte[0];
 
-            result = ExecuteCmd.Exec(ip_, data, (short)Common.Constants.WipCommandConstans.ApplyCameraFirmwareUpgradeCommand, Timeout);
+            result = ExecuteCmd.Exec(ip_, data, Common.Constants.WipCommandConstans.ApplyCameraFirmwareUpgradeCommand, Timeout);
             LogUtil.Info(string.Format(@"カメラファームウェアアップグレード：プロセス再起動結果:{0}", result));
 
             // Only an exact "OK" passes, unlike the Contains check used by the setup commands.

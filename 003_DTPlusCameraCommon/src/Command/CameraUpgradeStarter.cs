@@ -33,7 +33,7 @@ namespace DTPlusCameraCommon.Command
             byte[] data = Encoding.UTF8.GetBytes(fileSize);
 
             // ＤＴＬＩＮＫＳ側から返る実行結果情報返却値
-            result = ExecuteCmd.Exec(ip_, data, (short)Common.Constants.WipCommandConstans.StartCameraFirmwareUpgradeCommand, Timeout);
+            result = ExecuteCmd.Exec(ip_, data, Common.Constants.WipCommandConstans.StartCameraFirmwareUpgradeCommand, Timeout);
             LogUtil.Info(string.Format(@"カメラファームウェアアップグレード：開始コマンド結果:{0}", result));
 
             // Requires an exact "OK" reply.

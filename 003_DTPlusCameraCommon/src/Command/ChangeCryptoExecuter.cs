@@ -34,7 +34,7 @@ namespace DTPlusCameraCommon.Command
             }
 
             //交信依頼
-            result = ExecuteCmd.Exec(ip_, data, (short)7);
+            result = ExecuteCmd.Exec(ip_, data, 7);
             LogUtil.Debug(string.Format(@"処理実行結果:{0}", result));
 
             // AES設定値変更リクエスト結果判定

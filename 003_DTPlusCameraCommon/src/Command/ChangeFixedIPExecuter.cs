@@ -30,7 +30,7 @@ namespace DTPlusCameraCommon.Command
             byte[] data = Encoding.UTF8.GetBytes(settingsIP_);
 
             //交信依頼
-            result = ExecuteCmd.Exec(ip_, data, (short)307);
+            result = ExecuteCmd.Exec(ip_, data, 307);
             LogUtil.Debug(string.Format(@"固定IPの設定処理実行結果:{0}", result));
 
             // 固定IPの設定処理結果判定

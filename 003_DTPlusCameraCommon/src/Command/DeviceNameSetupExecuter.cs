@@ -25,7 +25,7 @@ namespace DTPlusCameraCommon.Command
             string result = string.Empty;
 
             byte[] data = Encoding.UTF8.GetBytes(deviceName_);
-            result = ExecuteCmd.Exec(ip_, data, (short)Common.Constants.WipCommandConstans.EditDeviceNameCommand);
+            result = ExecuteCmd.Exec(ip_, data, Common.Constants.WipCommandConstans.EditDeviceNameCommand);
             LogUtil.Debug(string.Format(@"デバイス名変更処理実行結果:{0}", result));
 
             // Success means the reply contains "OK".

@@ -25,7 +25,7 @@ namespace DTPlusCameraCommon.Command
             byte[] data = new byte[0];
 
             //交信依頼
-            result = ExecuteCmd.Exec(ip_, data, (short)8);
+            result = ExecuteCmd.Exec(ip_, data, 8);
             LogUtil.Debug(string.Format(@"切断処理実行結果:{0}", result));
             // Success means the reply contains "OK".
             if (result.Contains("OK"))

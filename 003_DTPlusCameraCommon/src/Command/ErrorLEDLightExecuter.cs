@@ -21,7 +21,7 @@ namespace DTPlusCameraCommon.Command
             byte[] data = new byte[0];
 
             //交信依頼
-            result = ExecuteCmd.Exec(ip_, data, (short)93);
+            result = ExecuteCmd.Exec(ip_, data, 93);
             LogUtil.Info(string.Format(@"エラーLED点灯処理実行結果:{0}", result));
 
             // Success means the reply contains "OK"; any other reply throws.

@@ -26,7 +26,7 @@ namespace DTPlusCameraCommon.Command
             byte[] payload = new byte[0];
             // The 2-second timeout is much shorter than the 30-second default, so a slow camera
             // raises IOException here instead of answering.
-            retStr = ExecuteCmd.Exec(ip_, payload, (short)(int)ComInfoTable.CmdFixedIPInfo, 2 * 1000);
+            retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.CmdFixedIPInfo, 2 * 1000);
 
             // Only an exact "FAILED" counts as failure; any other text, including an empty reply,
             // is returned as the IP information.

@@ -26,7 +26,7 @@ namespace DTPlusCameraCommon.Command
 
             byte[] payload = new byte[0];
             // The frame rate setting is returned as raw text with no success check.
-            retStr = ExecuteCmd.Exec(ip_, payload, (short)(int)ComInfoTable.STAdmin_FrameRate, Timeout);
+            retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.STAdmin_FrameRate, Timeout);
 
             LogUtil.Info(string.Format("フレームレート設定値問合せ実行結果:{0}", retStr));
             return retStr;

@@ -23,7 +23,7 @@ namespace DTPlusCameraCommon.Command
             string result = string.Empty;
 
             byte[] data = Encoding.UTF8.GetBytes(frameRate_);
-            result = ExecuteCmd.Exec(ip_, data, (short)303);
+            result = ExecuteCmd.Exec(ip_, data, 303);
             LogUtil.Debug(string.Format(@"フレームレート変更処理実行結果:{0}", result));
 
             // Success means the reply contains "OK" anywhere in the text.

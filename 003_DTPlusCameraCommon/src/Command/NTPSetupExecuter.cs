@@ -26,7 +26,7 @@ namespace DTPlusCameraCommon.Command
 
             // A null address makes GetBytes throw ArgumentNullException before anything is sent.
             byte[] payload = Encoding.UTF8.GetBytes(ntpURL_);
-            retStr = ExecuteCmd.Exec(ip_, payload, (short)(int)ComInfoTable.SetNtpSync);
+            retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.SetNtpSync);
             LogUtil.Debug(string.Format("NTP同期先設定変更処理実行結果:{0}", retStr));
 
             // Success is any reply containing "OK"; everything else, including an empty reply,

@@ -24,7 +24,7 @@ namespace DTPlusCameraCommon.Command
             byte[] payload = new byte[0];
             // The 2-second timeout is short; a slow camera raises IOException instead of
             // returning.
-            retStr = ExecuteCmd.Exec(ip_, payload, (short)(int)ComInfoTable.STAdmin_NTPSync, 2 * 1000);
+            retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.STAdmin_NTPSync, 2 * 1000);
 
             // Only an exact "FAILED" is an error; any other reply is returned as the NTP setting.
             if (retStr == "FAILED")

@@ -28,7 +28,7 @@ namespace DTPlusCameraCommon.Command
 
             // Reports failure through the returned result, but network errors still come out as
             // exceptions.
-            retStr = ExecuteCmd.Exec(ip_, payload, (short)(int)ComInfoTable.Sync_SetRTC);
+            retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.Sync_SetRTC);
             LogUtil.Debug(string.Format("PCの時刻との同期処理実行結果:{0}", retStr));
 
             if (retStr.Contains("OK"))

@@ -26,7 +26,7 @@ namespace DTPlusCameraCommon.Command
 
             byte[] payload = new byte[0];
             // The RTC time is returned as raw text with no success check.
-            retStr = ExecuteCmd.Exec(ip_, payload, (short)(int)ComInfoTable.RealTimeClockTime, Timeout);
+            retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.RealTimeClockTime, Timeout);
 
             LogUtil.Info(string.Format("RTC時刻問合せ実行結果:{0}", retStr));
             return retStr;

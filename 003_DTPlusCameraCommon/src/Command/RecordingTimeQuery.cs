@@ -28,7 +28,7 @@ namespace DTPlusCameraCommon.Command
             byte[] payload = new byte[0];
             // The reply is returned as raw text with no success check; parsing it is left to the
             // caller.
-            retStr = ExecuteCmd.Exec(ip_, payload, (short)(int)ComInfoTable.STAdmin_RecordTIme, Timeout);
+            retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.STAdmin_RecordTIme, Timeout);
 
             LogUtil.Info(string.Format("録画時間設定値問合せ実行結果:{0}", retStr));
             return retStr;

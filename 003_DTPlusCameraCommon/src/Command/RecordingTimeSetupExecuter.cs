@@ -23,7 +23,7 @@ namespace DTPlusCameraCommon.Command
             string result = string.Empty;
 
             byte[] data = Encoding.UTF8.GetBytes(recordingTime_);
-            result = ExecuteCmd.Exec(ip_, data, (short)305);
+            result = ExecuteCmd.Exec(ip_, data, 305);
             LogUtil.Debug(string.Format(@"録画時間変更処理実行結果:{0}", result));
 
             // Success means the reply contains "OK".

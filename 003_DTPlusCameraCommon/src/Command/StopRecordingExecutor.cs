@@ -38,7 +38,7 @@ namespace DTPlusCameraCommon.Command
                 byte[] payload = new byte[] { };
 
                 // 割り込み保存処理
-                retStr = ExecuteCmd.Exec(ip_, payload, (short)(int)ComInfoTable.CmdStopRecording, Timeout);
+                retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.CmdStopRecording, Timeout);
                 LogUtil.Info(string.Format("割込み保存実行結果:{0}", retStr));
 
                 // Needs an exact "OK"; unlike the other commands, a reply that only contains OK

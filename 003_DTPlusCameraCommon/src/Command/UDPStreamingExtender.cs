@@ -31,7 +31,7 @@ namespace DTPlusCameraCommon.Command
             byte[] payload = new byte[0];
             // A 3-second timeout suits a send made about once per second; a timeout raises
             // IOException rather than UdpStreamingExtendError.
-            retStr = ExecuteCmd.Exec(ip_, payload, (short)(int)ComInfoTable.StreamingExtension, Timeout);
+            retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.StreamingExtension, Timeout);
 
             LogUtil.Debug(string.Format("UDPストリーミング延長処理実行結果:{0}", retStr));
             // Any reply without "OK", including an empty one, throws so that the caller can stop

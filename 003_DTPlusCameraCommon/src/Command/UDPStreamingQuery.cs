@@ -26,7 +26,7 @@ namespace DTPlusCameraCommon.Command
 
             byte[] payload = new byte[0];
             // The streaming state is returned as raw text with no success check.
-            retStr = ExecuteCmd.Exec(ip_, payload, (short)(int)ComInfoTable.StreamingStateQuiry, Timeout);
+            retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.StreamingStateQuiry, Timeout);
 
             LogUtil.Info(string.Format("UDPストリーミング状態問合せ実行結果:{0}", retStr));
             return retStr;

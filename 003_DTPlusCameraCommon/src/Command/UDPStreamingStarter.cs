@@ -28,7 +28,7 @@ namespace DTPlusCameraCommon.Command
             // numeric.
             byte[] payload = Encoding.UTF8.GetBytes(recvPort_);
             // Uses the 30-second default timeout, unlike the 3-second extend call.
-            retStr = ExecuteCmd.Exec(ip_, payload, (short)(int)ComInfoTable.StreamingStart);
+            retStr = ExecuteCmd.Exec(ip_, payload, (short)ComInfoTable.StreamingStart);
 
             LogUtil.Debug(string.Format("UDPストリーミング開始処理実行結果:{0}", retStr));
             if (retStr.Contains("OK"))

@@ -63,20 +63,20 @@ namespace DTPlusCameraCommon.Command
                     var recvStr = Encoding.ASCII.GetString(buf).Substring(0, 20);
                     // The second byte holds the command code: 0x40 asks for the file and 0x42
                     // reports the result.
-                    var recvCommand = buf[1];
+                    short recvCommand = buf[1];
 
                     LogUtil.Info($"受信データ:{recvStr} - {recvCommand}");
 
                     switch (recvCommand)
                     {
-                        case 0x40: // send req.
+                        case Common.Constants.WipCommandConstans.SendFirmwareCommand: // send req.
                             LogUtil.Info("ファイル送信開始。");
                             // Sends the firmware file as one raw stream with no header. The camera
                             // already knows the expected size from the start command.
                             sendFileSocket.SendFile(firmware_);
                             LogUtil.Info("ファイル送信完了。");
                             break;
-                        case 0x42: // file send complete.
+                        case Common.Constants.WipCommandConstans.FirmwareUpgradeDataSendCompCommand: // file send complete.
                             LogUtil.Info("ファイル送信完了コマンド受信。");
                             // Only "OK" within the first 20 characters of the reply counts as
                             // success.

@@ -27,7 +27,7 @@ namespace DTPlusCameraCommon.Command
             var buffer = Encoding.UTF8.GetBytes(fileLength);
             // The 10 s timeout applies only to this exchange. The file transfer itself runs under
             // the 120 s socket timeouts.
-            ret = ExecuteCmd.Exec(ip_, buffer, 0x3F, Timeout);
+            ret = ExecuteCmd.Exec(ip_, buffer, Common.Constants.WipCommandConstans.StartFirmwareUpgradeCommand, Timeout);
 
             LogUtil.Info($"ファームウェアアップグレード：開始コマンド結果:{ret}");
 

@@ -18,7 +18,7 @@ namespace DTPlusCameraCommon.Command
             // SSID or password would shift the fields.
             var buffer_str = string.Format("psk2,{0},{1},", ssid_, password_);
             var buffer = Encoding.UTF8.GetBytes(buffer_str);
-            ret = ExecuteCmd.Exec(ip_, buffer, 0x36);
+            ret = ExecuteCmd.Exec(ip_, buffer, Common.Constants.WipCommandConstans.EditWifiSetupCommand);
             LogUtil.Debug($"無線LANセットアップ実行結果:{ret}");
             // This uses Contains, not Equals, so any reply containing "OK" is accepted.
             if (ret.Contains("OK"))

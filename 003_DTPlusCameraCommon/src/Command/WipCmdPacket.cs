@@ -72,16 +72,16 @@ namespace DTPlusCameraCommon.Command
         internal WipCmdPacket(byte[] data, short data_len, short aCommand)
         {
             mCommandNumber = aCommand;
-            mStatus = (byte)0x00;
+            mStatus = 0x00;
             // The CRC is always sent as zero, because the constructor never computes it.
-            mCRC = (byte)0x00;
+            mCRC = 0x00;
             mDataLen = data_len;
 
             mWillpHeader = new byte[WillpCmdHeaderSize];
             // Example: command 0x0138 gives header bytes [0]=0x01 and [1]=0x38.
             mWillpHeader[WillpCmdNumberL] = (byte)((mCommandNumber) & (0xFF));
             mWillpHeader[WillpCmdNumberH] = (byte)((mCommandNumber & 0xFF00) >> 8);
-            mWillpHeader[WillpCmdStatus] = (byte)(mStatus);
+            mWillpHeader[WillpCmdStatus] = mStatus;
             mWillpHeader[WillpCmdCrcL] = (byte)((mCRC) & (0xFF));
             mWillpHeader[WillpCmdCrcH] = (byte)((mCRC & 0xFF00) >> 8);
             // Only the low 16 bits of the length fit in the header. A payload of 65536 bytes or
