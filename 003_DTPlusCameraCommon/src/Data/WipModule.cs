@@ -74,51 +74,51 @@ namespace DTPlusCameraCommon.Data
         {
             // This initial value is never returned, because every path either assigns a mapped
             // value or throws. UnconfirmedState is only set through the internal constructors.
-            WipStatusDef convString = WipStatusDef.UnconfirmedState;
+            WipStatusDef convStatus = WipStatusDef.UnconfirmedState;
             // Codes 1 to 9 map one-to-one onto the WipStatusDef values. Code 10 (UnconfirmedState)
             // throws here, as does any other number.
             switch (int.Parse(status_))
             {
                 // カメラエラー
                 case 1:
-                    convString = WipStatusDef.CameraError;
+                    convStatus = WipStatusDef.CameraError;
                     break;
                 // SDマウントエラー
                 case 2:
-                    convString = WipStatusDef.SDMountError;
+                    convStatus = WipStatusDef.SDMountError;
                     break;
                 // 録画エラー
                 case 3:
-                    convString = WipStatusDef.SDWriteError;
+                    convStatus = WipStatusDef.SDWriteError;
                     break;
                 // 時計エラー
                 case 4:
-                    convString = WipStatusDef.ClockError;
+                    convStatus = WipStatusDef.ClockError;
                     break;
                 // ファームウェアアップデート中
                 case 5:
-                    convString = WipStatusDef.FirmwareUpdateRunning;
+                    convStatus = WipStatusDef.FirmwareUpdateRunning;
                     break;
                 // ファイルダウンロード中
                 case 6:
-                    convString = WipStatusDef.FileDownloadRunning;
+                    convStatus = WipStatusDef.FileDownloadRunning;
                     break;
                 // ストリーミング再生中
                 case 7:
-                    convString = WipStatusDef.StreamingRunning;
+                    convStatus = WipStatusDef.StreamingRunning;
                     break;
                 // 録画中
                 case 8:
-                    convString = WipStatusDef.Recording;
+                    convStatus = WipStatusDef.Recording;
                     break;
                 // 起動中
                 case 9:
-                    convString = WipStatusDef.Starting;
+                    convStatus = WipStatusDef.Starting;
                     break;
                 default:
                     throw new InvalidOperationException("不正なデータが入力されました。");
             }
-            return convString;
+            return convStatus;
         }
 
         /// <summary>
@@ -179,23 +179,23 @@ namespace DTPlusCameraCommon.Data
         /// <returns>ネットワーク接続状態(WipNetworkStatusDef)</returns>
         private WipNetworkStatusDef ConvertWIPNetworkStatus(string networkStatus_)
         {
-            WipNetworkStatusDef convString = WipNetworkStatusDef.UnconfirmedState;
+            WipNetworkStatusDef convStatus = WipNetworkStatusDef.UnconfirmedState;
             // Code 0 maps to Ethernet and 1 to Wifi. Code 2 (UnconfirmedState) throws like any
             // other value.
             switch (int.Parse(networkStatus_))
             {
                 // ehernet
                 case 0:
-                    convString = WipNetworkStatusDef.Ethernet;
+                    convStatus = WipNetworkStatusDef.Ethernet;
                     break;
                 // wifi
                 case 1:
-                    convString = WipNetworkStatusDef.Wifi;
+                    convStatus = WipNetworkStatusDef.Wifi;
                     break;
                 default:
                     throw new InvalidOperationException("不正なデータが入力されました。");
             }
-            return convString;
+            return convStatus;
         }
 
         /// <summary>

@@ -104,10 +104,10 @@ namespace DTPlusCameraCommon.H264
                     int V = data_[pictureCountY + (pictureArea / 4) + (nx / 2)];
 
                     byte R = OptimizeNum((298 * (Y - 16) + 409 * (V - 128) + 128) >> 8);
-                    byte B = OptimizeNum((298 * (Y - 16) - 100 * (U - 128) - 208 * (V - 128) + 128) >> 8);
-                    byte G = OptimizeNum((298 * (Y - 16) + 516 * (U - 128) + 128) >> 8);
+                    byte G = OptimizeNum((298 * (Y - 16) - 100 * (U - 128) - 208 * (V - 128) + 128) >> 8);
+                    byte B = OptimizeNum((298 * (Y - 16) + 516 * (U - 128) + 128) >> 8);
                     
-                    bmpP.SetPixel(nx, ny, G, B, R);
+                    bmpP.SetPixel(nx, ny, B, G, R);
                 }
             });
             bmpP.EndAccess();

@@ -12,7 +12,7 @@ namespace DTPlusCameraAppCommon.View
     /// プログレスウィンドウに出力する情報を保持するViewModel。
     /// 値が変更されたら、画面に反映される。
     /// </summary>
-    public class ProgressWindowViewModel : Screen , ISelectDeviceViewModel
+    public class ProgressWindowViewModel : Screen , IProgressWindowViewModel
     {
         /// <summary>
         /// The action runs once on the worker thread when the window is first initialised.

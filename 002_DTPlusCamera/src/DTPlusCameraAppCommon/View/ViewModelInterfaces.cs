@@ -17,7 +17,7 @@ namespace DTPlusCameraAppCommon.View
     /// <summary>
     /// ProgressWindowViewModel の画面インターフェース
     /// </summary>
-    public interface ISelectDeviceViewModel
+    public interface IProgressWindowViewModel
     {
     }
 
