@@ -77,7 +77,7 @@ namespace DTPlusCamera
             AppConfigDefines.WM_DTX_SYNC_TO_TIME = RegisterWindowMessage(AppConfigDefines.WM_DTX_STR);
             // Each name registers its own id, and a zero result means registration failed.
             AppConfigDefines.WM_DTX_SYNC_TO_TRACE = RegisterWindowMessage(AppConfigDefines.WM_DTX_STR_MEASURE);
-            AppConfigDefines.WM_DTX_CHECK_LOADED_REPORT = RegisterWindowMessage("WM_DTX_CHECK_LOADED_REPORT");
+            AppConfigDefines.WM_DTX_CHECK_LOADED_REPORT = RegisterWindowMessage(AppConfigDefines.WM_DTX_STR_CHECK_LOADED_REPORT);
 
             // Hub起動モード時は、パラメータ格納用フィールドの値を更新する
             if (1 <= args.Length)

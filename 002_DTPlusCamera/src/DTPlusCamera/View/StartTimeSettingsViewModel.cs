@@ -596,10 +596,6 @@ namespace DTPlusCamera.View
 
                         for (int i = 0; i < fileInfoData.FileInfoList.Count; i++)
                         {
-                            // The split result is not used; the time is taken from
-                            // CreateDateTimeFromRawName.
-                            string[] fileName_Split = fileInfoData.FileInfoList[i].fileName.Split('_');
-
                             try
                             {
                                 ftiList.Add(new FileTimeInfo(

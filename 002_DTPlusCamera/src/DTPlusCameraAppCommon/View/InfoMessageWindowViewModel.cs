@@ -71,9 +71,7 @@ namespace DTPlusCameraAppCommon.View
             InfoMsg = msg;
             CloseEnabled = false;
 
-            System.Threading.TimerCallback TimerDelegate = new System.Threading.TimerCallback(OnTimerElapsed);
-
-            _timeoutTimer = new System.Threading.Timer(TimerDelegate, null, TimeoutForClose, Timeout.Infinite);
+            _timeoutTimer = new System.Threading.Timer(OnTimerElapsed, null, TimeoutForClose, Timeout.Infinite);
         }
 
         /// <summary>

@@ -400,8 +400,7 @@ namespace DTPlusCameraAppCommon.View
                 return;
             }
 
-            // Page 2 gives start 100 and count up to 100; the empty last page at an exact multiple
-            // of 100 gives count 0.
+            // Page 2 gives start 100 and count up to 100.
             var start = (SelectedPageNumber - 1) * FileCountParPage;
             var count = Math.Min((AllFileList.Count - start), FileCountParPage);
             FileList = AllFileList.GetRange(start, count);

@@ -221,7 +221,7 @@ namespace DTPlusCameraCommon.Common.SDCard
             bool ret = false;
 
             // ファイルシステムの種別の読込み
-            byte[] fsTypeData = new byte[8];
+            byte[] fsTypeData = new byte[FILE_SYSTEM_TYPE_NUM_OF_BYTE];
             Buffer.BlockCopy(BPB, FILE_SYSTEM_TYPE_POSITION, fsTypeData, 0, FILE_SYSTEM_TYPE_NUM_OF_BYTE);
             string fsType = Encoding.ASCII.GetString(fsTypeData);
             LogUtil.Info(string.Format("File System Type : {0}", fsType));
@@ -246,7 +246,7 @@ namespace DTPlusCameraCommon.Common.SDCard
             bool ret = false;
 
             // ボリュームラベルの読込み
-            byte[] volLabelData = new byte[11];
+            byte[] volLabelData = new byte[VOLUMEN_LABEL_NUM_OF_BYTE];
             Buffer.BlockCopy(BPB, VOLUMEN_LABEL_POSITION, volLabelData, 0, VOLUMEN_LABEL_NUM_OF_BYTE);
             string volLabel = Encoding.ASCII.GetString(volLabelData).Trim();
             LogUtil.Info(string.Format("Volume Label : {0}", volLabel));

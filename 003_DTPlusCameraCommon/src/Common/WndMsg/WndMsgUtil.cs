@@ -39,7 +39,7 @@ namespace DTPlusCameraCommon.Common.WndMsg
             List<IntPtr> hwnds = FetchDTPWhndList();
             foreach (var hwnd in hwnds)
             {
-                Task t = Task.Run(() =>
+                Task.Run(() =>
                 {
                     // SendMessage blocks until the target window handles the message, which is why
                     // it runs off the calling thread.
