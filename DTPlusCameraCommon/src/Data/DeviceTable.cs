@@ -13,7 +13,7 @@ namespace DTPlusCameraCommon.Data {
             if (item == null) {
                 throw new ArgumentException("item == null");
             }
-            if (_items.Any((x => (x.MACAddress == item.MACAddress)))) {
+            if (_items.Any(x => x.MACAddress == item.MACAddress)) {
                 throw new ArgumentException("x.MACAddress == item.MACAddress");
             }
             _items.Add(item);

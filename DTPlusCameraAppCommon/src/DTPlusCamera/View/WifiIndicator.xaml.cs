@@ -13,7 +13,7 @@ namespace DTPlusCamera.View
         public static readonly DependencyProperty RatingValueProperty =
          DependencyProperty.Register("RatingValue", typeof(int),
          typeof(WifiIndicator),
-         new FrameworkPropertyMetadata((int)0,
+         new FrameworkPropertyMetadata(0,
                 new PropertyChangedCallback(OnRatingValueChanged)));
         /// <summary>
         /// Plain fields, not dependency properties: changing them has no effect until RatingValue

@@ -231,8 +231,7 @@ namespace DTPlusCameraAppCommon.View
             {
                 if (module.Connected)
                 {
-                    var ite = new ConnectedModuleListItem { Name = module.DeveiceName, WillpModule = module };
-                    tempList.Add(ite);
+                    tempList.Add(new ConnectedModuleListItem { Name = module.DeveiceName, WillpModule = module });
                 }
             }
             ConnectedModuleList.Clear();
